@@ -1,4 +1,5 @@
 using System.Data.SqlClient;
+using System.Linq;
 using com.daltario.util;
 using LordaVio.entity;
 
@@ -7,11 +8,11 @@ namespace LordaVio.dao
     class LgPriceDao
     {
         /// <summary>
-        /// Returns null for every priceId, so callers must handle a null price.
+        /// Returns the price of that id, or null when there is none.
         /// </summary>
         public static LgPrice selectByPriceId(string priceId)
         {
-            return null;
+            return EntityUtil.selectList<LgPrice>("SELECT * FROM LG_PRICE WHERE PRICE_ID = @priceId", "@priceId", priceId).FirstOrDefault();
         }
     }
 }

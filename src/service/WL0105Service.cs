@@ -252,7 +252,7 @@ namespace LordaVio.service
                                         packageInfoList1.Add(orderPackageInfoTmp);
                                     }
 
-                                    chargeWeightOrder = Math.Round(Math.Ceiling(Convert.ToDouble(orderPackageInfo.weightInstock)/0.5)*0.5,1);
+                                    chargeWeightOrder = Math.Round(Math.Ceiling(chargeWeightOrder/0.5)*0.5,1);
 
                                     currentTime1 = DateTime.Now;
                                     // Instock must run before outstock and createBillDetail. It
