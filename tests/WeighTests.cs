@@ -107,6 +107,13 @@ namespace LordaVio.Tests
             Assert.Null(separate.value("LG_ORDER_CHARGE", "CHARGE_TOTAL_INSTOCK_CONFIRM"));
             Assert.Equal(0, separate.count("LG_BILL_DETAIL"));
 
+            // A setting row with no charge type leaves the user's default "0".
+            SampleOrder unset = new SampleOrder();
+            Db.insert("LG_USER_SYSTEM_CONF", "USER_ID", unset.userId, "PRICE_ID", unset.priceId);
+            unset.weigh(0, 4);
+            Assert.Equal("0", unset.value("LG_BANKER_ORDER", "CHARGE_TYPE"));
+            Assert.Equal(1, unset.count("LG_BILL_DETAIL", "BILL_ITEM_TYPE = 'F01'"));
+
             // A declared 6 kg above the weighed 4 kg is what is confirmed and billed.
             SampleOrder declared = new SampleOrder(declaredWeight: 6);
             declared.weigh(0, 4);

@@ -802,9 +802,8 @@ namespace LordaVio.service
 					addParameter(sqlCommand, "@userId", bankerOrder.userId);
 					object non2 = sqlCommand.ExecuteScalar();
 					// A missing LG_USER_SYSTEM_CONF row, or a DB NULL value, uses
-					// bankerUser.orderFreightCalType. A DB NULL arrives as DBNull and becomes an
-					// empty string rather than falling back.
-					chargeType = non2 != null ? non2.ToString() : bankerUser.orderFreightCalType;
+					// bankerUser.orderFreightCalType.
+					chargeType = non2 != null && non2 != DBNull.Value ? non2.ToString() : bankerUser.orderFreightCalType;
 				}
 			}
 
