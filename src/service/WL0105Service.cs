@@ -850,7 +850,7 @@ namespace LordaVio.service
 		private void outstockOrder(LgBankerOrder bankerOrder, LgOrderCharge orderCharge, List<WL0105OrderPackageInfoVO> packageInfoList, string packageType, string destination, string calChargeWeightType, LgPrice price, LgPriceChannelPrice channelPrice)
 		{
 			// 計算渠道出庫價格
-			if ("3".Equals(bankerOrder.priceApiFlag) || "4".Equals(bankerOrder.priceApiFlag) && !String.IsNullOrEmpty(bankerOrder.priceIdChannel))
+			if (("3".Equals(bankerOrder.priceApiFlag) || "4".Equals(bankerOrder.priceApiFlag)) && !String.IsNullOrEmpty(bankerOrder.priceIdChannel))
 			{
 				CalPriceChargeOutVO channelChargeResult1 = null;
 				CalPriceChargeInVO priceChargeInVO = new CalPriceChargeInVO();
