@@ -24,6 +24,16 @@ namespace LordaVio.Tests
             Assert.Equal(0, order.count("LG_ORDER_TRACK_DETAIL_NEW"));
         }
 
+        private static void refusedInArrears(SampleOrder order, string batchId)
+        {
+            Exception e = Assert.Throws<Exception>(() => order.stockout(batchId));
+            Assert.Contains("信用点", e.Message);
+            Assert.Null(order.value("LG_BANKER_ORDER", "TIME_OUT"));
+            Assert.Equal("TS118", order.value("LG_ORDER_TRACK", "TRACK_STATE"));
+            Assert.Equal(1, order.count("LG_ORDER_TRACK_DETAIL_NEW", "OPERATION_TYPE = 'TS118'"));
+            Assert.Equal(0, order.count("LG_ORDER_TRACK_DETAIL_NEW", "OPERATION_TYPE <> 'TS118'"));
+        }
+
         [Fact]
         public void anOrderJoinsTheBatchAndIsShipped()
         {
@@ -81,7 +91,8 @@ namespace LordaVio.Tests
             string batchId = Db.id("BAT");
             SampleOrder unified = weighedOrder("0");
             Db.scalar("UPDATE LG_VIEW_BANKER_USER_CACHE SET UNPAID = 1200 WHERE USER_ID = @p0", unified.userId);
-            refused(unified, batchId, "信用点");
+            refusedInArrears(unified, batchId);
+            Assert.Equal(0, Db.count("LG_ORDER_OUT_BATCH", "BATCH_ID = @p0", batchId));
 
             // Pay way "1" over its credit: a bill 5 days old is within BILL_END_PARAM (30 days).
             SampleOrder separate = weighedOrder("1");
@@ -94,7 +105,7 @@ namespace LordaVio.Tests
             Db.scalar("UPDATE LG_VIEW_BANKER_USER_CACHE SET UNPAID = 1200 WHERE USER_ID = @p0", overdue.userId);
             Db.insert("LG_BILL", "BANKER_ID", AppConfig.bankerId, "USER_ID", overdue.userId, "INCOME_STATE", "N",
                 "INSERT_DATE", DateTime.Now.AddDays(-40).ToString("yyyy-MM-dd HH:mm:ss"));
-            refused(overdue, batchId, "信用点");
+            refusedInArrears(overdue, batchId);
         }
 
         [Fact]

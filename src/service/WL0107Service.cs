@@ -265,10 +265,11 @@ namespace LordaVio.service
                         end = DateTime.Now;
                         Console.WriteLine("查询信用额度耗时：" + (end - start));
 
-                        // Writes the TS118 arrears track and then throws; the catch below rolls
-                        // back these track writes too.
+                        // Rolls back the outbound writes, then writes the TS118 arrears track
+                        // outside the transaction, so it is kept when this throws.
                         if (Convert.ToDouble(ycredit) < 0)
                         {
+                            tran.Rollback();
                             string sqlx = "INSERT INTO LG_ORDER_TRACK_DETAIL_NEW (BANKER_ID ,ORDER_ID ,OPERATION_TYPE ,TRACK_INFO ,TRACK_TIME ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION)VALUES( ";
                             sqlx += "@bankerId ";
                             sqlx += ",@orderId ";
@@ -436,7 +437,8 @@ namespace LordaVio.service
                 }
                 catch (Exception e)
                 {
-                    tran.Rollback();
+                    // Already rolled back when the arrears track was written.
+                    if (tran.Connection != null) tran.Rollback();
                     // throw e resets the stack trace to this line.
                     throw e;
                 }
