@@ -25,7 +25,7 @@ namespace LordaVio.Tests
 
         private static CalculateChargeWeightOutputVO group(CalculateChargeWeightInputVO inputVO, LgPrice price = null)
         {
-            return new LgPriceBMC().calculateChargeWeightNoDb1(inputVO, price ?? new LgPrice());
+            return new LgPriceBMC().calculateChargeWeightNoDb(inputVO, price ?? new LgPrice());
         }
 
         private static CalculateChargeWeightOutputVO channel(CalculateChargeWeightInputVO inputVO, LgPriceChannelPrice channelPrice = null)

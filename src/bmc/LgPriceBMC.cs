@@ -35,24 +35,24 @@ namespace LordaVio.bmc
                 }
 
                 // 计算计费重
-                CalculateChargeWeightInputVO inputVO12 = new CalculateChargeWeightInputVO();
-                inputVO12.ruleId = price.chargeWeightCalType;
-                inputVO12.volumeBase = price.volumeBase;
+                CalculateChargeWeightInputVO calWeightInputVO = new CalculateChargeWeightInputVO();
+                calWeightInputVO.ruleId = price.chargeWeightCalType;
+                calWeightInputVO.volumeBase = price.volumeBase;
                 foreach (CalculatePriceInputDetail01VO det in inputVO.detail01)
                 {
                     // A line with count 3 becomes three identical pieces, so per-piece rounding
                     // applies to each.
                     for (int i = 0; i < det.count; i++)
                     {
-                        CalculateChargeWeightInputDetail01VO det2 = new CalculateChargeWeightInputDetail01VO();
-                        det2.weight = det.weight;
-                        det2.length = det.length;
-                        det2.width = det.width;
-                        det2.height = det.height;
-                        inputVO12.detail01.Add(det2); 
+                        CalculateChargeWeightInputDetail01VO detail = new CalculateChargeWeightInputDetail01VO();
+                        detail.weight = det.weight;
+                        detail.length = det.length;
+                        detail.width = det.width;
+                        detail.height = det.height;
+                        calWeightInputVO.detail01.Add(detail); 
                     }
                 }
-                CalculateChargeWeightOutputVO outVO = calculateChargeWeightNoDb1(inputVO12, price);
+                CalculateChargeWeightOutputVO outVO = calculateChargeWeightNoDb(calWeightInputVO, price);
                 inputVO.chargeWeight = outVO.totalChargeWeight.ToString();
                 // Must be "1" before sqlStr runs, which throws for any other flag.
                 inputVO.calChargeWeightFlag = "1";
@@ -77,7 +77,7 @@ namespace LordaVio.bmc
                 {
                     cmd.CommandText = sb.ToString();
                     cmd.Parameters.AddWithValue("@priceId", Convert.ToString((object)inputVO.priceId));
-                    cmd.Parameters.AddWithValue("@groupSeq", Convert.ToString((object)inputVO.groupSeq));
+                    cmd.Parameters.AddWithValue("@groupSeq", Convert.ToString(inputVO.groupSeq));
                     object obj = cmd.ExecuteScalar();
                     // A missing row leaves the version empty and leads to the throw below.
                     if (obj != null)
@@ -109,7 +109,7 @@ namespace LordaVio.bmc
                 adap.SelectCommand.Parameters.AddWithValue("@destination", Convert.ToString((object)inputVO.destination));
                 adap.SelectCommand.Parameters.AddWithValue("@areaCode", Convert.ToString((object)inputVO.areaCode));
                 adap.SelectCommand.Parameters.AddWithValue("@packageType", Convert.ToString((object)inputVO.packageType));
-                adap.SelectCommand.Parameters.AddWithValue("@groupSeq", Convert.ToString((object)inputVO.groupSeq));
+                adap.SelectCommand.Parameters.AddWithValue("@groupSeq", Convert.ToString(inputVO.groupSeq));
                 dt = new DataTable();
                 adap.Fill(dt);
             }
@@ -144,7 +144,7 @@ namespace LordaVio.bmc
         /// Chargeable weight by rule: CW02 per-piece with oversize floor and 0.5 steps, CW03
         /// per-piece max, otherwise compared on totals.
         /// </summary>
-        public CalculateChargeWeightOutputVO calculateChargeWeightNoDb1(
+        public CalculateChargeWeightOutputVO calculateChargeWeightNoDb(
          CalculateChargeWeightInputVO inputVO, LgPrice price)
         {
             double tmp = 0d;
@@ -159,14 +159,14 @@ namespace LordaVio.bmc
             outputVO.detail01 = details;
 
             // 取入参规则编号和体积基数
-            string priceId = inputVO.ruleId;
+            string ruleId = inputVO.ruleId;
             double volumeBase = inputVO.volumeBase;
 
             // 如果入参的规则编号或者体积基数不正确，使用默认的规则和体积基数进行运算
-            if (priceId == null || "".Equals(priceId.Trim()) || volumeBase == 0)
+            if (ruleId == null || "".Equals(ruleId.Trim()) || volumeBase == 0)
             {
                 // Fallback takes the rule id from price.channelId and the divisor from the price.
-                priceId = price.channelId;
+                ruleId = price.channelId;
                 volumeBase = price.volumeBase;
             }
 
@@ -174,7 +174,7 @@ namespace LordaVio.bmc
             {
                 throw new Exception("示例物流信息：路线体积基数为0，运算失败！");
             }
-            if ("CW02".Equals(priceId))
+            if ("CW02".Equals(ruleId))
             {
                 // 2012.6.21 解决UPS的锥形管跟长修正。
                 foreach (CalculateChargeWeightInputDetail01VO det in inputVO.detail01)
@@ -215,7 +215,7 @@ namespace LordaVio.bmc
                     }
 
                     // 调整0.5的倍数
-                    tmp = System.Math.Round(System.Math.Ceiling(Convert.ToDouble(tmp) / 0.5) * 0.5, 1);
+                    tmp = Math.Round(Math.Ceiling(tmp / 0.5) * 0.5, 1);
 
                     // 合计计费重
                     totalChargeWeight += tmp;
@@ -228,7 +228,7 @@ namespace LordaVio.bmc
                     outputVO.detail01.Add(outDetail);
                 }
             }
-            else if ("CW03".Equals(priceId))
+            else if ("CW03".Equals(ruleId))
             {
                 // 参与计算总体积重量的货件明细，长宽高有任意一个为零的话，不参与
                 foreach (CalculateChargeWeightInputDetail01VO det in inputVO.detail01)

@@ -116,7 +116,7 @@ namespace LordaVio.bmc
                     outVO.freightCharge = Convert.ToDouble(this.dt.Rows[0][0]);//运费
                     outVO.fuelCharge = Convert.ToDouble(this.dt.Rows[0][1]);
                     outVO.handlingCharge = Convert.ToDouble(this.dt.Rows[0][2]);//操作费
-                    outVO.totalCharge = Convert.ToDouble(this.dt.Rows[0][3]); ;//总计
+                    outVO.totalCharge = Convert.ToDouble(this.dt.Rows[0][3]);//总计
                     // Any null among the first four columns, when not all four are empty, makes
                     // the conversion throw here instead of giving a zero.
                     outVO.chargeWeight = Convert.ToDouble(this.dt.Rows[0][4]);
@@ -197,7 +197,7 @@ namespace LordaVio.bmc
 
                     // 按0.5向上取整
 
-                    chargeWeight = Math.Round(Math.Ceiling(Convert.ToDouble(chargeWeight) / 0.5) * 0.5, 1);
+                    chargeWeight = Math.Round(Math.Ceiling(chargeWeight / 0.5) * 0.5, 1);
 
 
                     totalChargeWeight += chargeWeight;
