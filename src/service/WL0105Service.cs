@@ -16,7 +16,7 @@ namespace LordaVio.service
 	/// </summary>
 	class WL0105Service
 	{
-		public void stockOrderFromService(string instockWeight, string instockLength, string instockWitdh, string instockHeight, string calChargeWeightType, LgBankerUser bankerUser, LgBankerOrder bankerOrder, LgOrder order, LgOrderCharge orderCharge, LgPrice price, LgPriceChannelPrice channelPrice, SendReceiveUser receiver, LgOrderPackage orderPackage, List<LgOrderPackage> orderPackageList, List<LgOrderPackageCharge> orderPackageChargeList)
+		public void stockOrderFromService(string instockWeight, string instockLength, string instockWidth, string instockHeight, string calChargeWeightType, LgBankerUser bankerUser, LgBankerOrder bankerOrder, LgOrder order, LgOrderCharge orderCharge, LgPrice price, LgPriceChannelPrice channelPrice, SendReceiveUser receiver, LgOrderPackage orderPackage, List<LgOrderPackage> orderPackageList, List<LgOrderPackageCharge> orderPackageChargeList)
 		{
 			string sql = string.Empty;
 			string currentDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -64,11 +64,11 @@ namespace LordaVio.service
                                 // weightOutstock may be raised to a minimum below.
                                 orderPackageInfo.weightInstock = instockWeight;
                                 orderPackageInfo.lengthInstock = instockLength;
-                                orderPackageInfo.widthInstock = instockWitdh;
+                                orderPackageInfo.widthInstock = instockWidth;
                                 orderPackageInfo.heightInstock = instockHeight;
                                 orderPackageInfo.weightOutstock = instockWeight;
                                 orderPackageInfo.lengthOutstock = instockLength;
-                                orderPackageInfo.widthOutstock = instockWitdh;
+                                orderPackageInfo.widthOutstock = instockWidth;
                                 orderPackageInfo.heightOutstock = instockHeight;
 
                                 orderPackageInfo.weightInReal = instockWeight;
@@ -231,7 +231,7 @@ namespace LordaVio.service
                                 {
                                     double chargeWeightOrder = 0;
 
-                                    List<WL0105OrderPackageInfoVO> packageInfoList1 = new List<WL0105OrderPackageInfoVO>();
+                                    List<WL0105OrderPackageInfoVO> packageInfoList = new List<WL0105OrderPackageInfoVO>();
                                     foreach (LgOrderPackageCharge orderPackageCharge in orderPackageChargeList)
                                     {
                                         WL0105OrderPackageInfoVO orderPackageInfoTmp = new WL0105OrderPackageInfoVO();
@@ -249,7 +249,7 @@ namespace LordaVio.service
                                         orderPackageInfoTmp.weightOutReal = orderPackageCharge.weightOutReal;
                                         chargeWeightOrder += Convert.ToDouble(orderPackageCharge.weightInstock);
 
-                                        packageInfoList1.Add(orderPackageInfoTmp);
+                                        packageInfoList.Add(orderPackageInfoTmp);
                                     }
 
                                     chargeWeightOrder = Math.Round(Math.Ceiling(chargeWeightOrder/0.5)*0.5,1);
@@ -258,14 +258,14 @@ namespace LordaVio.service
                                     // Instock must run before outstock and createBillDetail. It
                                     // sets chargeType, groupSeq2 and priceVersion2 on bankerOrder,
                                     // and the later steps read them.
-                                    instockOrder(bankerUser, bankerOrder, orderCharge, packageInfoList1, order.packageType, receiver.country, calChargeWeightType, price);
+                                    instockOrder(bankerUser, bankerOrder, orderCharge, packageInfoList, order.packageType, receiver.country, calChargeWeightType, price);
                                     currentTime2 = DateTime.Now;
                                     Console.WriteLine("入荷运算 耗时：" + (currentTime2 - currentTime1));
 
                                     currentTime1 = DateTime.Now;
                                     // Outstock pricing uses the outstock weights, which may carry
                                     // the channel floor rather than the price floor.
-                                    outstockOrder(bankerOrder, orderCharge, packageInfoList1, order.packageType, receiver.country, calChargeWeightType, price, channelPrice);
+                                    outstockOrder(bankerOrder, orderCharge, packageInfoList, order.packageType, receiver.country, calChargeWeightType, price, channelPrice);
                                     currentTime2 = DateTime.Now;
                                     Console.WriteLine("出荷运算 耗时：" + (currentTime2 - currentTime1));
 
@@ -293,7 +293,7 @@ namespace LordaVio.service
                                     // Each parcel gets a B05 (instock) operation row. The B09 rows
                                     // are written in a second pass below so that each operation
                                     // type stays grouped.
-                                    foreach (WL0105OrderPackageInfoVO orderPackageInfoTmp in packageInfoList1)
+                                    foreach (WL0105OrderPackageInfoVO orderPackageInfoTmp in packageInfoList)
                                     {
                                         currentTime1 = DateTime.Now;
 
@@ -302,7 +302,7 @@ namespace LordaVio.service
                                         sql += "@stationId, @orderId, @subOrderId, ";
                                         sql += "' ', @userId, 'B05', ' ', ' ', @bankerId, ";
                                         // VERSION starts at 0 on every inserted row.
-                                        sql += "@dateTime, @userId, @dateTime, @userId, '" + 0 + "' )";
+                                        sql += "@dateTime, @userId, @dateTime, @userId, '0' )";
 
                                         command.CommandText = sql;
                                         command.Parameters.Clear();
@@ -323,7 +323,7 @@ namespace LordaVio.service
                                     // 庄家订单路由明细
                                     sql = "INSERT INTO LG_ORDER_TRACK_DETAIL_NEW(BANKER_ID ,ORDER_ID ,OPERATION_TYPE ,TRACK_INFO ,TRACK_TIME ,TRACK_PLACE ,STATION_ID ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION) VALUES( ";
                                     sql += "@bankerId, @orderId, 'B05', '入库荷重/WAREHOUSED WEIGHT', @dateTime, @stationName, @stationId, ";
-                                    sql += "@dateTime, @userId, @dateTime, @userId, '" + 0 + "' )";
+                                    sql += "@dateTime, @userId, @dateTime, @userId, '0' )";
 
                                     command.CommandText = sql;
                                     command.Parameters.Clear();
@@ -376,7 +376,7 @@ namespace LordaVio.service
                                     Console.WriteLine("LG_BANKER_USER_CACHE_QUEUE 耗时：" + (currentTime2 - currentTime1));
 
 
-                                    foreach (WL0105OrderPackageInfoVO orderPackageInfoTmp in packageInfoList1)
+                                    foreach (WL0105OrderPackageInfoVO orderPackageInfoTmp in packageInfoList)
                                     {
                                         currentTime1 = DateTime.Now;
 
@@ -384,7 +384,7 @@ namespace LordaVio.service
                                         sql = "INSERT INTO LG_STATION_ORDER_OPERATION(STATION_ID, ORDER_ID, SUB_ORDER_ID, BATCH_NUM, WORKER_ID, OPERATION_TYPE, REMARK, COM1, BANKER_ID, INSERT_DATE, INSERT_USER, UPDATE_DATE, UPDATE_USER, VERSION) VALUES( ";
                                         sql += "@stationId, @orderId, @subOrderId, ";
                                         sql += "' ', @userId, 'B09', ' ', ' ', @bankerId, ";
-                                        sql += "@dateTime, @userId, @dateTime, @userId, '" + 0 + "' )";
+                                        sql += "@dateTime, @userId, @dateTime, @userId, '0' )";
 
                                         command.CommandText = sql;
                                         command.Parameters.Clear();
@@ -405,7 +405,7 @@ namespace LordaVio.service
                                     // 庄家订单路由明细
                                     sql = "INSERT INTO LG_ORDER_TRACK_DETAIL_NEW(BANKER_ID ,ORDER_ID ,OPERATION_TYPE ,TRACK_INFO ,TRACK_TIME ,TRACK_PLACE ,STATION_ID ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION) VALUES( ";
                                     sql += "@bankerId, @orderId, 'B09', '出库荷重/OUT WAREHOUSE WEIGHT', @dateTime, @stationName, @stationId, ";
-                                    sql += "@dateTime, @userId, @dateTime, @userId, '" + 0 + "' )";
+                                    sql += "@dateTime, @userId, @dateTime, @userId, '0' )";
 
                                     command.CommandText = sql;
                                     command.Parameters.Clear();
@@ -518,16 +518,14 @@ namespace LordaVio.service
                                         Console.WriteLine("插入账单明细 耗时：" + (currentTime2 - currentTime1));
 
                                         // 账单
-                                        object payWay = bankerUser.payWay; //0-统一付款，1-分开付款
+                                        string payWay = bankerUser.payWay; //0-统一付款，1-分开付款
                                         if (payWay == null)
                                         {
                                             throw new Exception("Error");
                                         }
-                                        // This cast throws if payWay is set but is not a string.
-                                        string strPayWay = (string)payWay;
                                         // Only unified payment ("0") queues the user in
                                         // LG_BILL_SEND_CACHE. Separate payment adds nothing here.
-                                        if ("0".Equals(strPayWay))
+                                        if ("0".Equals(payWay))
                                         {   // 统一付款
                                             sql = "SELECT COUNT(1) FROM LG_BILL_SEND_CACHE WITH(NOLOCK) WHERE BANKER_ID = @bankerId AND USER_ID = @orderUserId";
                                             command.CommandText = sql;
@@ -543,7 +541,7 @@ namespace LordaVio.service
                                                 command.Parameters.Clear();
                                                 addParameter(command, "@bankerId", bankerOrder.bankerId);
                                                 addParameter(command, "@orderUserId", bankerOrder.userId);
-                                                addParameter(command, "@payWay", strPayWay);
+                                                addParameter(command, "@payWay", payWay);
                                                 addParameter(command, "@dateTime", currentDateTime);
                                                 addParameter(command, "@userId", AppConfig.userId);
                                                 command.ExecuteNonQuery();
@@ -800,10 +798,10 @@ namespace LordaVio.service
 					sqlCommand.CommandText = sqlSB.ToString();
 					addParameter(sqlCommand, "@priceId", bankerOrder.priceId);
 					addParameter(sqlCommand, "@userId", bankerOrder.userId);
-					object non2 = sqlCommand.ExecuteScalar();
+					object freightCalType = sqlCommand.ExecuteScalar();
 					// A missing LG_USER_SYSTEM_CONF row, or a DB NULL value, uses
 					// bankerUser.orderFreightCalType.
-					chargeType = non2 != null && non2 != DBNull.Value ? non2.ToString() : bankerUser.orderFreightCalType;
+					chargeType = freightCalType != null && freightCalType != DBNull.Value ? freightCalType.ToString() : bankerUser.orderFreightCalType;
 				}
 			}
 
@@ -828,10 +826,10 @@ namespace LordaVio.service
 					// 用來單重量重新計費
 					if (orderCharge.chargeWeightOrder > chargeWeight)
 					{
-						saleChargeResult = calSaleChargeInstock2(bankerOrder, orderCharge.chargeWeightOrder, packageType, destination, price);
+						saleChargeResult = calSaleChargeInstockByOrderWeight(bankerOrder, orderCharge.chargeWeightOrder, packageType, destination, price);
 					}
 					// saleChargeResult is non-null here from the outer check.
-					// calSaleChargeInstock2 must also return non-null, or this throws.
+					// calSaleChargeInstockByOrderWeight must also return non-null, or this throws.
 					orderCharge.chargeWeightInstockConfirm = saleChargeResult.chargeWeight;
 					orderCharge.chargeFreightInstockConfirm = saleChargeResult.freightCharge;
 					orderCharge.chargeHandlingInstockConfirm = saleChargeResult.handlingCharge;
@@ -852,7 +850,7 @@ namespace LordaVio.service
 			// 計算渠道出庫價格
 			if (("3".Equals(bankerOrder.priceApiFlag) || "4".Equals(bankerOrder.priceApiFlag)) && !String.IsNullOrEmpty(bankerOrder.priceIdChannel))
 			{
-				CalPriceChargeOutVO channelChargeResult1 = null;
+				CalPriceChargeOutVO channelChargeResult = null;
 				CalPriceChargeInVO priceChargeInVO = new CalPriceChargeInVO();
 				priceChargeInVO.calChargeWeightFlag = "2";  // 計費重量類型（1：實重，2：材積重）
 				priceChargeInVO.packageType = packageType;  // 物件種類 P02
@@ -870,15 +868,15 @@ namespace LordaVio.service
 				}
 
 				LgPriceChannelPriceBMC lgPriceChannelPriceBMC = new LgPriceChannelPriceBMC();
-				channelChargeResult1 = lgPriceChannelPriceBMC.calChargeForBase(priceChargeInVO, channelPrice);
+				channelChargeResult = lgPriceChannelPriceBMC.calChargeForBase(priceChargeInVO, channelPrice);
 				// A null channel result leaves the outstock charge fields unchanged.
-				if (channelChargeResult1 != null)
+				if (channelChargeResult != null)
 				{
-					orderCharge.chargeWeightOutstock = channelChargeResult1.chargeWeight;
-					orderCharge.chargeFreightOutstock = channelChargeResult1.freightCharge;
-					orderCharge.chargeHandlingOutstock = channelChargeResult1.handlingCharge;
-					orderCharge.chargeFuelOutstock = channelChargeResult1.fuelCharge;
-					orderCharge.chargeTotalOutstock = channelChargeResult1.totalCharge;
+					orderCharge.chargeWeightOutstock = channelChargeResult.chargeWeight;
+					orderCharge.chargeFreightOutstock = channelChargeResult.freightCharge;
+					orderCharge.chargeHandlingOutstock = channelChargeResult.handlingCharge;
+					orderCharge.chargeFuelOutstock = channelChargeResult.fuelCharge;
+					orderCharge.chargeTotalOutstock = channelChargeResult.totalCharge;
 					orderCharge.timeOutstock = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 				}
 			}
@@ -961,7 +959,7 @@ namespace LordaVio.service
 		}
 
 		// 用來單重量重新計費
-		private CalPriceChargeOutVO calSaleChargeInstock2(LgBankerOrder bankerOrder, double weight, string packageType, string destination, LgPrice price)
+		private CalPriceChargeOutVO calSaleChargeInstockByOrderWeight(LgBankerOrder bankerOrder, double weight, string packageType, string destination, LgPrice price)
 		{
 			CalPriceChargeInVO chargeIn = new CalPriceChargeInVO();
 			chargeIn.calChargeWeightFlag = "1";     // 計費重量類型（1：實重，2：材積重）
@@ -999,19 +997,19 @@ namespace LordaVio.service
 
 			if (isExist) return billDetailPackageInList;
 
-			LgBillDetail billDetailTmp1 = new LgBillDetail();
-			billDetailTmp1.init();
-			billDetailTmp1.userId = bankerOrder.userId;      // 對象客戶
-			billDetailTmp1.bankerId = bankerOrder.bankerId;   // 庄家編號
-			billDetailTmp1.orderId = bankerOrder.orderId;    // 關聯訂單
-			billDetailTmp1.priceId = bankerOrder.priceId; // 價格ID
+			LgBillDetail freightBillDetail = new LgBillDetail();
+			freightBillDetail.init();
+			freightBillDetail.userId = bankerOrder.userId;      // 對象客戶
+			freightBillDetail.bankerId = bankerOrder.bankerId;   // 庄家編號
+			freightBillDetail.orderId = bankerOrder.orderId;    // 關聯訂單
+			freightBillDetail.priceId = bankerOrder.priceId; // 價格ID
 
-			billDetailTmp1.billItemType = "F01";  // 項目類別（F01：運費，F02：燃油特別附加費）
-			billDetailTmp1.currencyAmount = orderCharge.chargeFreightInstockConfirm;    // 交易金額
-			billDetailTmp1.billCurrencyAmount = orderCharge.chargeFreightInstockConfirm;// 帳單金額
-			billDetailTmp1.currencyType = "CNY";  // 幣種
+			freightBillDetail.billItemType = "F01";  // 項目類別（F01：運費，F02：燃油特別附加費）
+			freightBillDetail.currencyAmount = orderCharge.chargeFreightInstockConfirm;    // 交易金額
+			freightBillDetail.billCurrencyAmount = orderCharge.chargeFreightInstockConfirm;// 帳單金額
+			freightBillDetail.currencyType = "CNY";  // 幣種
 
-			billDetailPackageInList.Add(billDetailTmp1);
+			billDetailPackageInList.Add(freightBillDetail);
 
 			if (orderCharge.chargeFuelInstockConfirm != 0)
 			{
@@ -1078,7 +1076,7 @@ namespace LordaVio.service
 		/// </summary>
 		private double calSurCharge(LgBankerOrder bankerOrder, double weight, LgPrice price)
 		{
-			double fuelRate = 0f;
+			double fuelRate = 0;
 			string strSQL = "SELECT T1.RATE FROM LG_PRICE_FUEL_RATE_RULE_DETAIL T1 ";
 			strSQL += "INNER JOIN (SELECT DISTINCT FUEL_RATE_SEQ FROM LG_PRICE_LEVEL_PRICE_GROUP_HISTORY WHERE PRICE_ID = @priceId AND GROUP_SEQ = @groupSeq AND PRICE_VERSION = @priceVersion) T2 ";
 			strSQL += "ON(T1.RULE_SEQ = T2.FUEL_RATE_SEQ) ";
@@ -1150,7 +1148,6 @@ namespace LordaVio.service
 					}
 				}
 
-				surcharge = 0;
 				surcharge = weight * rate;
 				if (surcharge < minSurcharge)
 				{
