@@ -80,10 +80,10 @@ namespace LordaVio.service
                 LgOrderTrackBMC orderTrackBMC = new LgOrderTrackBMC();
                 // Any non-empty string returned is used as the error message and stops the
                 // outbound.
-                string exstr = orderTrackBMC.errorCheck(bankerOrder.orderId, bankerOrder.bankerId);
-                if (!string.IsNullOrEmpty(exstr))
+                string holdMessage = orderTrackBMC.errorCheck(bankerOrder.orderId, bankerOrder.bankerId);
+                if (!string.IsNullOrEmpty(holdMessage))
                 {
-                    throw new Exception(exstr);
+                    throw new Exception(holdMessage);
                 }
                 end = DateTime.Now;
                 Console.WriteLine("验证异常状况耗时："+(end-start));
@@ -140,14 +140,14 @@ namespace LordaVio.service
 
                 // Rebuilds the list as one comma-separated string, e.g. [A, B] gives ",A,B" and
                 // then "A,B" after the leading comma is removed.
-                string pids2 = string.Empty;
+                string mergedPriceIds = string.Empty;
                 foreach (var item in outWarehousePrices)
                 {
-                    pids2 = pids2 + ","+item;
+                    mergedPriceIds = mergedPriceIds + ","+item;
                 }
                 // Substring(1) throws if the list is empty; the Contains check above only passes
                 // with at least one entry.
-                pids2 = pids2.Substring(1);
+                mergedPriceIds = mergedPriceIds.Substring(1);
 
                 using (var con = new SqlConnection(AppConfig.connectionString)){
                 con.Open();
@@ -162,7 +162,7 @@ namespace LordaVio.service
                 cmd.Parameters.AddWithValue("@stationName", sqlText(AppConfig.stationName));
                 cmd.Parameters.AddWithValue("@now", now);
                 cmd.Parameters.AddWithValue("@userId", sqlText(AppConfig.userId));
-                cmd.Parameters.AddWithValue("@priceIds", pids2);
+                cmd.Parameters.AddWithValue("@priceIds", mergedPriceIds);
                 cmd.Parameters.AddWithValue("@orderId", sqlText(bankerOrder.orderId));
                 cmd.Parameters.AddWithValue("@orderBankerId", sqlText(bankerOrder.bankerId));
                 cmd.Parameters.AddWithValue("@orderUserId", sqlText(bankerOrder.userId));
@@ -179,7 +179,7 @@ namespace LordaVio.service
                     Console.WriteLine("查询批次是否存在耗时：" + (end - start));
                     // No row for this batch at this station means a new batch is created in open
                     // state '0' with the merged price ids.
-                    if (oState == null || string.IsNullOrEmpty((oState).ToString().Trim()))
+                    if (oState == null || string.IsNullOrEmpty(oState.ToString().Trim()))
                     {
                         start = DateTime.Now;
                     sql = "INSERT INTO LG_ORDER_OUT_BATCH (BATCH_ID ,BANKER_ID ,STATE ,STATION_ID ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION ,PRICE_ID)"
@@ -210,7 +210,7 @@ namespace LordaVio.service
 
                         // Rewrites PRICE_ID only when the merged list differs from what the batch
                         // stored, e.g. stored "A" and merged "A,B".
-                        if (!pids2.Equals(priceIds))
+                        if (!mergedPriceIds.Equals(priceIds))
                         {
                             start = DateTime.Now;
                             sql = "UPDATE LG_ORDER_OUT_BATCH SET "
@@ -228,7 +228,7 @@ namespace LordaVio.service
 
                     }
 
-                    string ycredit = null;
+                    string credit = null;
                     // For payWay other than "0", the query returns '1' when the user has no unpaid
                     // bill after the cutoff or the oldest one is still within BILL_END_PARAM days,
                     // otherwise '0'.
@@ -242,55 +242,54 @@ namespace LordaVio.service
                             " WHERE T1.BANKER_ID = @orderBankerId AND T1.USER_ID = @orderUserId) T11";
 
                         cmd.CommandText = sql;
-                        // A user row that is not found makes ExecuteScalar return null, so ycredit
+                        // A user row that is not found makes ExecuteScalar return null, so credit
                         // stays null and the credit-limit check below is skipped.
-                        ycredit = (string)cmd.ExecuteScalar();
+                        credit = (string)cmd.ExecuteScalar();
                         end = DateTime.Now;
                         Console.WriteLine("非现金结算时，查询信用点耗时：" + (end - start));
                     }
 
                     // Remaining credit is checked for payWay "0", or for other pay ways once the
                     // unpaid-bill grace period has run out.
-                    if ("0".Equals(bankerUser.payWay) || (!"0".Equals(bankerUser.payWay) && "0".Equals(ycredit)))
+                    if ("0".Equals(bankerUser.payWay) || (!"0".Equals(bankerUser.payWay) && "0".Equals(credit)))
                     {
                         start = DateTime.Now;
                         // Remaining credit = limit + minimum limit - pre-unpaid - unpaid; e.g.
                         // 1000 + 200 - 300 - 1000 = -100, which is blocked.
                         sql = "SELECT CREDIT_LIMIT + CREDIT_LIMIT_MIN - UNPAID_PRE - UNPAID FROM LG_VIEW_BANKER_USER_CACHE WITH(NOLOCK) WHERE USER_ID = @orderUserId AND BANKER_ID = @orderBankerId";
                         cmd.CommandText = sql;
-                        object os = cmd.ExecuteScalar();
+                        object creditValue = cmd.ExecuteScalar();
 
-                        // A missing cache row makes os null and this throws.
-                        ycredit = os.ToString();
+                        // A missing cache row makes creditValue null and this throws.
+                        credit = creditValue.ToString();
                         end = DateTime.Now;
                         Console.WriteLine("查询信用额度耗时：" + (end - start));
 
                         // Rolls back the outbound writes, then writes the TS118 arrears track
                         // outside the transaction, so it is kept when this throws.
-                        if (Convert.ToDouble(ycredit) < 0)
+                        if (Convert.ToDouble(credit) < 0)
                         {
                             tran.Rollback();
-                            string sqlx = "INSERT INTO LG_ORDER_TRACK_DETAIL_NEW (BANKER_ID ,ORDER_ID ,OPERATION_TYPE ,TRACK_INFO ,TRACK_TIME ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION)VALUES( ";
-                            sqlx += "@bankerId ";
-                            sqlx += ",@orderId ";
-                            sqlx += ",'TS118' ";
-                            sqlx += ",'欠费' ";
-                            sqlx += ",@now ";
-                            sqlx += ",@now ";
-                            sqlx += ",@userId ";
-                            sqlx += ",@now ";
-                            sqlx += ",@userId ";
-                            sqlx += ",0 )";
+                            string arrearsTrackDetailSql = "INSERT INTO LG_ORDER_TRACK_DETAIL_NEW (BANKER_ID ,ORDER_ID ,OPERATION_TYPE ,TRACK_INFO ,TRACK_TIME ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION)VALUES( ";
+                            arrearsTrackDetailSql += "@bankerId ";
+                            arrearsTrackDetailSql += ",@orderId ";
+                            arrearsTrackDetailSql += ",'TS118' ";
+                            arrearsTrackDetailSql += ",'欠费' ";
+                            arrearsTrackDetailSql += ",@now ";
+                            arrearsTrackDetailSql += ",@now ";
+                            arrearsTrackDetailSql += ",@userId ";
+                            arrearsTrackDetailSql += ",@now ";
+                            arrearsTrackDetailSql += ",@userId ";
+                            arrearsTrackDetailSql += ",0 )";
 
-                            cmd.CommandText = sqlx;
+                            cmd.CommandText = arrearsTrackDetailSql;
                             cmd.ExecuteNonQuery();
 
-                            LgOrderTrack orderTrack = new LgOrderTrack();
-                            string sq99 = "UPDATE LG_ORDER_TRACK SET UPDATE_DATE = @now ,UPDATE_USER = @userId ,VERSION = VERSION + 1 ";
-                            sq99 += ",TRACK_INFO = '欠费' ";
-                            sq99 += ",TRACK_STATE = 'TS118' ";
-                            sq99 += "WHERE ORDER_ID = @orderId AND BANKER_ID = @bankerId";
-                            cmd.CommandText = sq99;
+                            string arrearsTrackSql = "UPDATE LG_ORDER_TRACK SET UPDATE_DATE = @now ,UPDATE_USER = @userId ,VERSION = VERSION + 1 ";
+                            arrearsTrackSql += ",TRACK_INFO = '欠费' ";
+                            arrearsTrackSql += ",TRACK_STATE = 'TS118' ";
+                            arrearsTrackSql += "WHERE ORDER_ID = @orderId AND BANKER_ID = @bankerId";
+                            cmd.CommandText = arrearsTrackSql;
                             cmd.ExecuteNonQuery();
                             throw new Exception("快运通信息：账单欠款金额大于账号信用点，不予放行！");
                         }
@@ -316,7 +315,6 @@ namespace LordaVio.service
                     end = DateTime.Now;
                     Console.WriteLine("更新订单轨迹明细待出库，耗时：" + (end - start));
                     start = DateTime.Now;
-                    LgOrderTrack track = new LgOrderTrack();
                     string trackSql = "UPDATE LG_ORDER_TRACK SET UPDATE_DATE = @now ,UPDATE_USER = @userId ,VERSION = VERSION + 1 ";
                     trackSql += ",TRACK_INFO = '待出库' ";
                     trackSql += ",TRACK_STATE = 'TS119' ";
@@ -327,8 +325,6 @@ namespace LordaVio.service
                     end = DateTime.Now;
                     Console.WriteLine("更新订单轨迹待出库，耗时：" + (end - start));
 
-                    string orderId = bankerOrder.orderId;
-                    string trackingNumber = order.trackingNumber;
                     string detailSql = "INSERT INTO LG_ORDER_OUT_BATCH_DETAIL(BATCH_ID ,PACAKGE_TRACKING_NUM ,ORDER_ID ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION) VALUES(@batchId ,@trackingNumber ,@orderId ,@now ,@userId ,@now ,@userId ,0)";
                     string hisSql = "INSERT INTO LG_ORDER_OUT_BATCH_DETAIL_HISTORY(BATCH_ID ,PACAKGE_TRACKING_NUM ,ORDER_ID ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION) VALUES(@batchId ,@trackingNumber ,@orderId ,@now ,@userId ,@now ,@userId ,0)";
 
@@ -382,21 +378,21 @@ namespace LordaVio.service
                     // it.
                     cmd.Parameters.AddWithValue("@trackInfo", "快件在" + AppConfig.stationName + "装车，准备发往" + waybillType + "仓库");
 
-                    string sqlx1 = "INSERT INTO LG_STATION_ORDER_OPERATION(STATION_ID ,ORDER_ID ,SUB_ORDER_ID ,BATCH_NUM ,WORKER_ID ,OPERATION_TYPE ,REMARK ,COM1 ,BANKER_ID ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION )VALUES( ";
-                    sqlx1 += "@stationId ,@orderId ,@trackingNumber ,' ' ,@userId ,'B06' ";
-                    sqlx1 += ",@trackInfo ,' ' ,@bankerId ";
-                    sqlx1 += ",@now ,@userId ,@now ,@userId ,0 )";
+                    string operationSql = "INSERT INTO LG_STATION_ORDER_OPERATION(STATION_ID ,ORDER_ID ,SUB_ORDER_ID ,BATCH_NUM ,WORKER_ID ,OPERATION_TYPE ,REMARK ,COM1 ,BANKER_ID ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION )VALUES( ";
+                    operationSql += "@stationId ,@orderId ,@trackingNumber ,' ' ,@userId ,'B06' ";
+                    operationSql += ",@trackInfo ,' ' ,@bankerId ";
+                    operationSql += ",@now ,@userId ,@now ,@userId ,0 )";
 
                     start = DateTime.Now;
                     // ROWLOCK limits locking to the matching package charge rows while the
                     // transaction is open.
-                    string sqlx2 = "UPDATE LG_ORDER_PACKAGE_CHARGE WITH (ROWLOCK) SET TIME_OUT = @now WHERE TRACKING_NUMBER = @trackingNumber AND BANKER_ID = @bankerId";
+                    string packageTimeOutSql = "UPDATE LG_ORDER_PACKAGE_CHARGE WITH (ROWLOCK) SET TIME_OUT = @now WHERE TRACKING_NUMBER = @trackingNumber AND BANKER_ID = @bankerId";
                     trackDetailSql = "INSERT INTO LG_ORDER_TRACK_DETAIL_NEW(BANKER_ID ,ORDER_ID ,OPERATION_TYPE ,TRACK_INFO ,TRACK_TIME ,TRACK_PLACE ,STATION_ID ,INSERT_DATE ,INSERT_USER ,UPDATE_DATE ,UPDATE_USER ,VERSION )VALUES( ";
                     trackDetailSql += "@bankerId ,@orderId ,'B06' ";
                     trackDetailSql += ",@trackInfo ,@now ,@stationName ,@stationId ";
                     trackDetailSql += ",@now ,@userId ,@now ,@userId ,0 )";
 
-                    cmd.CommandText = sqlx2;
+                    cmd.CommandText = packageTimeOutSql;
                     cmd.ExecuteNonQuery();
                     end = DateTime.Now;
                     Console.WriteLine("更新包裹出库时间，耗时：" + (end - start));
@@ -413,7 +409,7 @@ namespace LordaVio.service
                     end = DateTime.Now;
                     Console.WriteLine("更新订单路由，耗时：" + (end - start));
                     start = DateTime.Now;
-                    cmd.CommandText = sqlx1;
+                    cmd.CommandText = operationSql;
                     cmd.ExecuteNonQuery();
 
                     end = DateTime.Now;
