@@ -13,10 +13,10 @@ namespace LordaVio.bmc
         /// </summary>
         public string errorCheck(string orderId, string bankerId)
         {
-            DataTable dataSet = null;
+            DataTable dataTable = null;
             string sql = string.Empty;
             string message = string.Empty;
-            List<string> arrays = new List<string>();
+            List<string> operationTypes = new List<string>();
             sql = "SELECT OPERATION_TYPE FROM LG_ORDER_TRACK_DETAIL " +
                     " WHERE BANKER_ID = @bankerId AND ORDER_ID = @orderId";
             // UNION ALL reads both detail tables, so an event recorded in either one counts.
@@ -29,34 +29,34 @@ namespace LordaVio.bmc
                 // Null ids are sent as empty strings, which match no row instead of failing.
                 adapter.SelectCommand.Parameters.AddWithValue("@bankerId", bankerId ?? string.Empty);
                 adapter.SelectCommand.Parameters.AddWithValue("@orderId", orderId ?? string.Empty);
-                dataSet = new DataTable();
-                adapter.Fill(dataSet);
+                dataTable = new DataTable();
+                adapter.Fill(dataTable);
             }
-            if(dataSet.Rows.Count>0)
+            if(dataTable.Rows.Count>0)
             {
-                foreach (DataRow row in dataSet.Rows)
+                foreach (DataRow row in dataTable.Rows)
                 {
-                    string str = row[0].ToString();
+                    string operationType = row[0].ToString();
                     // Only TSA codes matter; each pair is an opening code and the code that clears
                     // it.
-                    if(str.Contains("TSA"))
+                    if(operationType.Contains("TSA"))
                     {
-                        arrays.Add(str);
+                        operationTypes.Add(operationType);
                     }
                 }
                 // Order of checks sets priority: hold first, then weight dispute, then warehouse
                 // issue.
-                if (arrays.Contains("TSA01") && !arrays.Contains("TSA02"))
+                if (operationTypes.Contains("TSA01") && !operationTypes.Contains("TSA02"))
                 {
-                    return message = "示例物流信息：客户已申请扣货！";
+                    return "示例物流信息：客户已申请扣货！";
                 }
-                if (arrays.Contains("TSA03") && !arrays.Contains("TSA04"))
+                if (operationTypes.Contains("TSA03") && !operationTypes.Contains("TSA04"))
                 {
-                    return message = "示例物流信息：该货件存在重量差异，请先解决！";
+                    return "示例物流信息：该货件存在重量差异，请先解决！";
                 }
-                if (arrays.Contains("TSA05") && !arrays.Contains("TSA06"))
+                if (operationTypes.Contains("TSA05") && !operationTypes.Contains("TSA06"))
                 {
-                    return message = "示例物流信息：该货件存在仓库异常，请先解决!";
+                    return "示例物流信息：该货件存在仓库异常，请先解决!";
                 }
             }
             return message;
