@@ -123,8 +123,6 @@ namespace LordaVio.service
                                 sql += ",TRACK_STATE = 'TS114' ";
                                 sql += "WHERE ORDER_ID = @orderId AND BANKER_ID = @bankerId";
 
-                                int ret = 0;
-
                                 command.CommandText = sql;
                                 command.Parameters.Clear();
                                 addParameter(command, "@dateTime", currentDateTime);
@@ -132,7 +130,7 @@ namespace LordaVio.service
                                 addParameter(command, "@stationName", AppConfig.stationName);
                                 addParameter(command, "@orderId", bankerOrder.orderId);
                                 addParameter(command, "@bankerId", AppConfig.bankerId);
-                                ret = command.ExecuteNonQuery();
+                                command.ExecuteNonQuery();
 
                                 currentTime2 = DateTime.Now;
                                 Console.WriteLine("更新路由状态 LG_ORDER_TRACK 耗时：" + (currentTime2 - currentTime1));
@@ -176,7 +174,7 @@ namespace LordaVio.service
                                 addParameter(command, "@weightOutReal", orderPackageInfo.weightOutReal);
                                 addParameter(command, "@bankerId", AppConfig.bankerId);
                                 addParameter(command, "@trackingNumber", orderPackageInfo.trackingNumSysSub);
-                                ret = command.ExecuteNonQuery();
+                                command.ExecuteNonQuery();
 
                                 currentTime2 = DateTime.Now;
                                 Console.WriteLine("更新 LG_ORDER_PACKAGE_CHARGE 耗时：" + (currentTime2 - currentTime1));
